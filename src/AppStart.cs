@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -22,7 +23,7 @@ namespace Velnera.AppUpdater
 		static AppStart()
 		{
 			AppStart.AppExeName = "SpTools.exe";
-			AppStart.updateUrl = "http://203.0.113.10:8585/Updates/SuperProduct/update.xml";
+			AppStart.updateUrl = ConfigurationManager.AppSettings["UpdateUrl"] ?? "http://203.0.113.10:8585/Updates/SuperProduct/update.xml";
 		}
 
 		public AppStart()
@@ -34,7 +35,7 @@ namespace Velnera.AppUpdater
 			bool flag = false;
 			try
 			{
-				if (!AppStart.InternetCheckConnection("http://www.baidu.com/", 1, 0).Equals(false))
+				if (!AppStart.InternetCheckConnection(ConfigurationManager.AppSettings["CheckUrl"] ?? "http://www.baidu.com/", 1, 0).Equals(false))
 				{
 					flag = true;
 				}

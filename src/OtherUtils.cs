@@ -1,0 +1,10 @@
+namespace Velnera.Utils
+{
+	public static class OtherUtils
+	{
+		public static string GetProxyRegPath()
+		{
+			return "Software\\Velnera\\SpTools\\Proxy";
+		}
+	}
+}
