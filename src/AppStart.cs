@@ -79,7 +79,7 @@ namespace Velnera.AppUpdater
 
 		private static void updater_Error(object sender, EventArgs e)
 		{
-			Environment.Exit(0);
+			AppStart.RunExe();
 		}
 
 		private static void updater_NoUpdatesFound(object sender, EventArgs e)
@@ -128,7 +128,7 @@ namespace Velnera.AppUpdater
 					instance.UpdateCancelled += new EventHandler(AppStart.updater_UpdateCancelled);
 					instance.ExternalUpdateStarted += new EventHandler(AppStart.updater_ExternalUpdateStarted);
 					instance.Context.AutoKillProcesses = true;
-					FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(AppStart.AppExeName);
+					FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(Path.Combine(Application.StartupPath, AppStart.AppExeName));
 					instance.Context.CurrentVersion = new Version(versionInfo.FileVersion);
 					Updater.CheckUpdateSimple(AppStart.updateUrl);
 					AppStart.mainThread = Thread.CurrentThread;

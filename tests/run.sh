@@ -13,10 +13,10 @@ pass=0 fail=0
 
 # fresh: a new copy of bin/ in $d, its own HOME and so its own registry
 fresh() { d=$(mktemp -d -p $t); cp -r bin/. $d; }
-# launch [BUTTON KEY]: runs the launcher in $d, answering the box that shows BUTTON with KEY
+# launch [BUTTON KEY]: runs $d's launcher from another folder, answering the box that shows BUTTON with KEY
 launch() {
 	[ -n "$1" ] && (timeout 20 xdotool search --sync --onlyvisible --name "^$1\$" >/dev/null && sleep 1 && xdotool key $2 && echo box >$d/box) &
-	out=$(cd $d && HOME=$d timeout 30 mono AppUpdater.exe)
+	out=$(cd $t && HOME=$d timeout 30 mono $d/AppUpdater.exe)
 	echo "$out exit $?"
 	wait
 	cat $d/box 2>/dev/null
@@ -48,7 +48,7 @@ check "update, No" "SpTools 1.0.0.0 exit 0 box" "$(launch No Escape)"
 fresh; rm $d/SpTools.exe
 check "online, no SpTools.exe" "exit 0 box" "$(launch OK Return)"
 rm $t/srv/update.xml; fresh
-check "update.xml missing" "exit 0" "$(launch)"
+check "update.xml missing: starts" "SpTools 1.0.0.0 exit 0" "$(launch)"
 
 echo "$pass passed, $fail failed"
 [ $fail = 0 ]
