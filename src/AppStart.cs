@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -24,10 +23,6 @@ namespace Velnera.AppUpdater
 		{
 			AppStart.AppExeName = "SpTools.exe";
 			AppStart.updateUrl = ConfigurationManager.AppSettings["UpdateUrl"] ?? "http://203.0.113.10:8585/Updates/SuperProduct/update.xml";
-		}
-
-		public AppStart()
-		{
 		}
 
 		private static bool GetExtranet()
