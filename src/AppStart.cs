@@ -30,7 +30,7 @@ namespace Velnera.AppUpdater
 			bool flag = false;
 			try
 			{
-				if (!AppStart.InternetCheckConnection(ConfigurationManager.AppSettings["CheckUrl"] ?? "http://www.baidu.com/", 1, 0).Equals(false))
+				if (AppStart.InternetCheckConnection(ConfigurationManager.AppSettings["CheckUrl"] ?? "http://www.baidu.com/", 1, 0))
 				{
 					flag = true;
 				}
@@ -48,7 +48,6 @@ namespace Velnera.AppUpdater
 
 		private static bool HasNetSet()
 		{
-			bool flag;
 			string proxyRegPath = OtherUtils.GetProxyRegPath();
 			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(proxyRegPath);
 			if (registryKey != null)
@@ -61,12 +60,10 @@ namespace Velnera.AppUpdater
 				registryKey.Close();
 				if (!string.IsNullOrEmpty(str) && str != "0")
 				{
-					flag = true;
-					return flag;
+					return true;
 				}
 			}
-			flag = false;
-			return flag;
+			return false;
 		}
 
 		[DllImport("wininet.dll", EntryPoint="InternetCheckConnection")]
@@ -151,10 +148,9 @@ namespace Velnera.AppUpdater
 			{
 				try
 				{
-					string str = Path.Combine(Application.StartupPath, AppStart.AppExeName);
 					Process process = new Process()
 					{
-						StartInfo = new ProcessStartInfo(str)
+						StartInfo = new ProcessStartInfo(Path.Combine(Application.StartupPath, AppStart.AppExeName))
 					};
 					process.Start();
 					process.WaitForInputIdle();
