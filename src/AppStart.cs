@@ -135,6 +135,10 @@ namespace Velnera.AppUpdater
 					AppStart.RunExe();
 				}
 			}
+			catch (ThreadAbortException)
+			{
+				Thread.ResetAbort();
+			}
 			catch
 			{
 				MessageBox.Show("网络连接失败 请检查网络！", "错误", MessageBoxButtons.OK, MessageBoxIcon.Hand);
